@@ -101,8 +101,9 @@ public class HQ_LineNotifyTests
         Assert.Equal(marker + ".png", Field("tbFILES"));
 
         await Click("ASPxButton1", marker, Field("tbFILES"));
-        var url = Delivered()[0].GetProperty("imageFullsize").GetString()!;
-        Assert.Equal(url, Delivered()[0].GetProperty("imageThumbnail").GetString());
+        var delivered = Delivered()[0];
+        var url = delivered.GetProperty("imageFullsize").GetString()!;
+        Assert.Equal(url, delivered.GetProperty("imageThumbnail").GetString());
         Assert.Equal(picture, await client.GetByteArrayAsync(url));
     }
 
