@@ -143,6 +143,18 @@ public class HQ_LineNotify : System.Web.UI.Page, System.Web.SessionState.IRequir
                 fileName = FileUpload1.FileName;
             }
 
+            //只取檔名，只收圖片檔，同名檔案已存在時另取檔名
+            fileName = System.IO.Path.GetFileName(fileName);
+            string fileExt = System.IO.Path.GetExtension(fileName);
+            if (!new[] { ".jpg", ".jpeg", ".png", ".gif" }.Contains(fileExt.ToLower()))
+            {
+                Response.Write("<Script language='JavaScript'>alert('請上傳圖片檔。');</Script>");
+                return;
+            }
+            string fileBase = System.IO.Path.GetFileNameWithoutExtension(fileName);
+            for (int i = 1; System.IO.File.Exists(fileUploadDir + fileName); i++)
+                fileName = string.Format("{0}_{1}{2}", fileBase, i, fileExt);
+
             FileUpload1.SaveAs(fileUploadDir + fileName);
 
             this.tbFILES.Text = fileName;
