@@ -16,9 +16,9 @@ public class HQ_LineNotify : System.Web.UI.Page, System.Web.SessionState.IRequir
     private const int CONST_SUCCEED = 0;
     private const int CONST_FAILURE = 1;
 
-    private string COSNT_L1 = "1";
-    private string COSNT_L2 = "2";
-    private string COSNT_L3 = "3";
+    private string CONST_L1 = "1";
+    private string CONST_L2 = "2";
+    private string CONST_L3 = "3";
 
     protected ASPxComboBox cbClient_ID;
     protected ASPxMemo ASPxMemo1;
@@ -124,7 +124,7 @@ public class HQ_LineNotify : System.Web.UI.Page, System.Web.SessionState.IRequir
     protected void btnFileUpload_Click(object sender, EventArgs e)
     {
         HttpBrowserCapabilities browser = Request.Browser;
-        string s = browser.Browser.ToString();
+        string sBrowser = browser.Browser;
 
         if (FileUpload1.HasFile)
         {
@@ -132,7 +132,7 @@ public class HQ_LineNotify : System.Web.UI.Page, System.Web.SessionState.IRequir
             string fileUploadDir = ROOT_UPLOAD_DIR;
             string fileName = string.Empty;
 
-            if (s.Equals("Firefox") || s.Equals("Chrome"))
+            if (sBrowser.Equals("Firefox") || sBrowser.Equals("Chrome"))
             {
                 //Firefix 需使用PostedFile.FileName
                 fileName = FileUpload1.PostedFile.FileName;
@@ -196,7 +196,7 @@ public class HQ_LineNotify : System.Web.UI.Page, System.Web.SessionState.IRequir
                     USER_NAME = "",
                     USER_DEPT = "",
                     USER_MEMO = "",
-                    USER_PREM = Convert.ToInt16(COSNT_L1),
+                    USER_PREM = Convert.ToInt16(CONST_L1),
                     CREATE_ID = "",
                     CREATE_DT = DateTime.Now,
                     NO_STORE = "",
@@ -294,7 +294,7 @@ public class HQ_LineNotify : System.Web.UI.Page, System.Web.SessionState.IRequir
                     USER_NAME = "",
                     USER_DEPT = "",
                     USER_MEMO = "",
-                    USER_PREM = Convert.ToInt16(COSNT_L1),
+                    USER_PREM = Convert.ToInt16(CONST_L1),
                     CREATE_ID = "",
                     CREATE_DT = DateTime.Now,
                     NO_STORE = "",
@@ -383,49 +383,49 @@ public class HQ_LineNotify : System.Web.UI.Page, System.Web.SessionState.IRequir
                     VERICODE += string.Format("{0},", USER_Tokens[i]);
                 }
 
-                var LinteMessageget = new List<String>();
+                var LineErrors = new List<String>();
 
-                int s1_success_c = 0;
-                int s2_failed_c = 0;
+                int SuccessCount = 0;
+                int FailedCount = 0;
                 for (int i = 0; i < USER_Tokens.Count; i++)
                 {
-                    string s1_access_token = USER_Tokens[i];
-                    string s2_authorize_code = string.Empty;
-                    string s3_res_description = Environment.NewLine + this.ASPxMemo1.Text.Trim().ToString();
+                    string access_token = USER_Tokens[i];
+                    string LineError = string.Empty;
+                    string Message = Environment.NewLine + this.ASPxMemo1.Text.Trim().ToString();
 
                     if (this.tbFILES.Text.Length > 0)
                     {
                         string ImgURL = System.Web.Configuration.WebConfigurationManager.AppSettings["LINEURL"];
 
-                        s2_authorize_code = ln.NotificationImage(s1_access_token, s3_res_description, string.Format("{0}{1}", ImgURL, this.tbFILES.Text));
+                        LineError = ln.NotificationImage(access_token, Message, string.Format("{0}{1}", ImgURL, this.tbFILES.Text));
                     }
                     else
                     {
-                        s2_authorize_code = ln.Notification(s1_access_token, s3_res_description);
+                        LineError = ln.Notification(access_token, Message);
                     }
 
-                    if (s2_authorize_code.Length > 0)
+                    if (LineError.Length > 0)
                     {
-                        LinteMessageget.Add(s2_authorize_code);
-                        s2_failed_c = s2_failed_c + 1;
+                        LineErrors.Add(LineError);
+                        FailedCount = FailedCount + 1;
                     }
                     else
-                        s1_success_c = s1_success_c + 1;
+                        SuccessCount = SuccessCount + 1;
                 }
 
-                if (LinteMessageget.Count == 0)
+                if (LineErrors.Count == 0)
                 {
                     string Result2 = string.Empty;
-                    Result2 = Result2 + string.Format("發送完成，成功 {0} 筆，失敗 {1} 筆。", s1_success_c, s2_failed_c) + Environment.NewLine;
+                    Result2 = Result2 + string.Format("發送完成，成功 {0} 筆，失敗 {1} 筆。", SuccessCount, FailedCount) + Environment.NewLine;
                     this.ASPxMemo2.Text = Result2;
                 }
                 else
                 {
                     string Result2 = string.Empty;
-                    Result2 = Result2 + string.Format("發送完成，成功 {0} 筆，失敗 {1} 筆。", s1_success_c, s2_failed_c) + Environment.NewLine;
-                    for (int i = 0; i < LinteMessageget.Count; i++)
+                    Result2 = Result2 + string.Format("發送完成，成功 {0} 筆，失敗 {1} 筆。", SuccessCount, FailedCount) + Environment.NewLine;
+                    for (int i = 0; i < LineErrors.Count; i++)
                     {
-                        Result2 = Result2 + LinteMessageget[i].ToString() + Environment.NewLine;
+                        Result2 = Result2 + LineErrors[i].ToString() + Environment.NewLine;
                     }
                     this.ASPxMemo2.Text = Result2;
                 }
