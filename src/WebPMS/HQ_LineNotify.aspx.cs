@@ -178,8 +178,6 @@ public class HQ_LineNotify : System.Web.UI.Page, System.Web.SessionState.IRequir
     {
         mainlib.mainfunc MF = new mainlib.mainfunc();
         mainlib.lineapi ln = new mainlib.lineapi();
-        string Result;
-        Result = "";
         using (dblib.NEWPMSEntities PMSEntities = new dblib.NEWPMSEntities())
         {
             try
@@ -235,7 +233,7 @@ public class HQ_LineNotify : System.Web.UI.Page, System.Web.SessionState.IRequir
                 else
                 {
                     bool FlagClientID = false;
-                    string[] str = SYS_userdat.Client_ID.ToString().Split(',');
+                    string[] str = SYS_userdat.Client_ID.Split(',');
                     foreach (string val in str)
                     {
                         if (val.Equals(this.cbClient_ID.SelectedItem.Value))
@@ -281,7 +279,7 @@ public class HQ_LineNotify : System.Web.UI.Page, System.Web.SessionState.IRequir
 
                 if (this.ASPxMemo1.Text.Length == 0)
                 {
-                    showAlert(string.Format("請輸入訊息。"));
+                    showAlert("請輸入訊息。");
                     return;
                 }
 
@@ -327,7 +325,7 @@ public class HQ_LineNotify : System.Web.UI.Page, System.Web.SessionState.IRequir
                     a1.IMG = MF.ISDBNULLT(item.IMG);
                     a1.Client_ID = MF.ISDBNULLT(item.Client_ID);
 
-                    string[] str = a1.Client_ID.ToString().Split(',');
+                    string[] str = a1.Client_ID.Split(',');
                     foreach (string val in str)
                     {
                         if (val.Equals(LineNotify.Client_ID))
@@ -390,8 +388,8 @@ public class HQ_LineNotify : System.Web.UI.Page, System.Web.SessionState.IRequir
                 for (int i = 0; i < USER_Tokens.Count; i++)
                 {
                     string access_token = USER_Tokens[i];
-                    string LineError = string.Empty;
-                    string Message = Environment.NewLine + this.ASPxMemo1.Text.Trim().ToString();
+                    string LineError;
+                    string Message = Environment.NewLine + this.ASPxMemo1.Text.Trim();
 
                     if (this.tbFILES.Text.Length > 0)
                     {
@@ -415,19 +413,17 @@ public class HQ_LineNotify : System.Web.UI.Page, System.Web.SessionState.IRequir
 
                 if (LineErrors.Count == 0)
                 {
-                    string Result2 = string.Empty;
-                    Result2 = Result2 + string.Format("發送完成，成功 {0} 筆，失敗 {1} 筆。", SuccessCount, FailedCount) + Environment.NewLine;
-                    this.ASPxMemo2.Text = Result2;
+                    string Result = string.Format("發送完成，成功 {0} 筆，失敗 {1} 筆。", SuccessCount, FailedCount) + Environment.NewLine;
+                    this.ASPxMemo2.Text = Result;
                 }
                 else
                 {
-                    string Result2 = string.Empty;
-                    Result2 = Result2 + string.Format("發送完成，成功 {0} 筆，失敗 {1} 筆。", SuccessCount, FailedCount) + Environment.NewLine;
+                    string Result = string.Format("發送完成，成功 {0} 筆，失敗 {1} 筆。", SuccessCount, FailedCount) + Environment.NewLine;
                     for (int i = 0; i < LineErrors.Count; i++)
                     {
-                        Result2 = Result2 + LineErrors[i].ToString() + Environment.NewLine;
+                        Result = Result + LineErrors[i] + Environment.NewLine;
                     }
-                    this.ASPxMemo2.Text = Result2;
+                    this.ASPxMemo2.Text = Result;
                 }
             }
             catch (Exception ex)
