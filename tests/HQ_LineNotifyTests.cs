@@ -21,7 +21,7 @@ public class HQ_LineNotifyTests
 
     Task SignIn(string user) => Get("MainPage.aspx?user=" + user);
 
-    async Task Click(string button, string message = "", string files = "", string result = "", byte[]? picture = null, string name = ".png")
+    async Task Click(string button, string message = "", string files = "", string result = "", byte[]? picture = null, string extension = ".png")
     {
         var form = new MultipartFormDataContent();
         foreach (Match m in Regex.Matches(html, "<input type=\"hidden\" name=\"(\\w+)\" id=\"\\w+\" value=\"([^\"]*)\""))
@@ -32,7 +32,7 @@ public class HQ_LineNotifyTests
         form.Add(new StringContent(result), "ASPxMemo2");
         form.Add(new StringContent(button), button);
         if (picture != null)
-            form.Add(new ByteArrayContent(picture), "FileUpload1", marker + name);
+            form.Add(new ByteArrayContent(picture), "FileUpload1", marker + extension);
         html = await (await client.PostAsync(address, form)).Content.ReadAsStringAsync();
     }
 
@@ -101,7 +101,7 @@ public class HQ_LineNotifyTests
         Assert.Equal(marker + ".png", Field("tbFILES"));
         await Click("btnFileUpload", picture: new byte[] { 1 });
         Assert.Equal(marker + "_1.png", Field("tbFILES"));
-        await Click("btnFileUpload", picture: picture, name: ".aspx");
+        await Click("btnFileUpload", picture: picture, extension: ".aspx");
         Assert.StartsWith("<Script language='JavaScript'>alert('請上傳圖片檔。');", html);
 
         await Click("ASPxButton1", marker, marker + ".png");
